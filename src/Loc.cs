@@ -23,7 +23,7 @@ public static class Loc
     /// a key in `T` and one of the results of `DetectLanguage`. The names are written in their own
     /// language so a user can find theirs whatever the current setting is.
     /// </summary>
-    public static readonly (string code, string name)[] Languages =
+    public static readonly (string Code, string Name)[] Languages =
     {
         ("enUS", "English"),
         ("deDE", "Deutsch"),
