@@ -57,7 +57,7 @@ public class App : Application
             Engine.Start();
 
             _win = new MainWindow();
-            desktop.MainWindow = _win;
+            // Not handed to desktop.MainWindow: the lifetime shows that at start, even when hidden.
 
             var args = desktop.Args ?? Array.Empty<string>();
             // --minimized always starts hidden. --autostart starts hidden only while

@@ -424,6 +424,8 @@ public partial class MainWindow : Window, INotifyPropertyChanged
             {
                 A.ReallyExit = true;
                 A.Engine.Stop();
+                // The program ends once this close has finished.
+                Dispatcher.UIThread.Post(A.ExitApp);
             }
             else
             {
