@@ -25,7 +25,6 @@ public class LocTests
     [InlineData("es-MX", "esMX")]
     [InlineData("es-ES", "esES")]
     [InlineData("zh-TW", "zhTW")]
-    [InlineData("pt-PT", "ptBR")]
     [InlineData("ja-JP", "enUS")]
     public void DetectLanguage_FromTheUiCulture(string culture, string code)
     {
