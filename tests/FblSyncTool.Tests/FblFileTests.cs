@@ -21,7 +21,7 @@ public class FblFileTests
     [Fact]
     public void Load_ReadsEntriesGroupsAndTombstones()
     {
-        var x = FblFile.Load(TestEnv.Write(Path.Combine(TestEnv.NewDir(), "ForeverBlackListed.lua"), FblLua)).ToExport();
+        var x = FblFile.Load(TestEnv.Write(Path.Combine(TestEnv.NewDir(), WowLocator.SvFileName), FblLua)).ToExport();
         Assert.Equal(4, x.Rev);
         Assert.Equal("PvP", Assert.Single(x.Groups).Name);
         var bob = x.Entries.Single(e => e.Name == "Bob");
@@ -34,7 +34,7 @@ public class FblFileTests
     [Fact]
     public void ApplyAndSaveAtomic_WriteAFileThatLoadsBackTheSame_AndKeepABackup()
     {
-        var path = TestEnv.Write(Path.Combine(TestEnv.NewDir(), "ForeverBlackListed.lua"), FblLua);
+        var path = TestEnv.Write(Path.Combine(TestEnv.NewDir(), WowLocator.SvFileName), FblLua);
         var file = FblFile.Load(path);
         var state = new Merger.State();
         Merger.Merge(state, file.ToExport());

@@ -48,7 +48,7 @@ public class ServerSyncTests
         await other.PostBlacklistAsync(new FblExport { Entries = { new FblEntry { Name = "Fromserver", Added = Now - 30 } } });
         var (api, token) = await server.SignUpAsync("ann");
         var (settings, svDir) = Setup(server.Url, token);
-        var sv = TestEnv.Write(Path.Combine(svDir, "ForeverBlackListed.lua"), FblLua("Fromfile"));
+        var sv = TestEnv.Write(Path.Combine(svDir, WowLocator.SvFileName), FblLua("Fromfile"));
 
         var engine = new SyncEngine(settings);
         await engine.RunSync();

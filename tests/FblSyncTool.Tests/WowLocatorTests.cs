@@ -27,7 +27,7 @@ public class WowLocatorTests
         var root = TestEnv.NewDir();
         var version = new WowVersionInfo("_retail_", Path.Combine(root, "_retail_"), "Retail");
         var sv = Path.Combine(version.FullPath, "WTF", "Account", "ACC", "SavedVariables");
-        TestEnv.Write(Path.Combine(sv, "ForeverBlackListed.lua"), "SomethingElse = {}\n");
+        TestEnv.Write(Path.Combine(sv, WowLocator.SvFileName), "SomethingElse = {}\n");
         var panel = TestEnv.Write(Path.Combine(sv, "SentiUI_Panel.lua"), "FBLDB = {}\n");
         var custom = TestEnv.Write(Path.Combine(sv, "Custom.lua"), "x = 1\nFBLDB={}\n");
         TestEnv.Write(Path.Combine(sv, "NotFBLDB.lua"), "MYFBLDB = {}\n");
