@@ -14,12 +14,12 @@ public sealed class ApiClient
     {
         baseUrl = baseUrl.Trim().TrimEnd('/');
         // Trailing slashes are trimmed and case is ignored, so the same server given in another
-        // form leaves BaseAddress alone. HttpClient refuses a BaseAddress change once it has sent
-        // a request.
+        // form keeps its client. HttpClient refuses a BaseAddress change once it has sent a
+        // request, so another server gets a new client.
         if (!baseUrl.Equals(_baseUrl, StringComparison.OrdinalIgnoreCase))
         {
+            _http = new HttpClient { BaseAddress = new Uri(baseUrl) };
             _baseUrl = baseUrl;
-            _http.BaseAddress = new Uri(baseUrl);
         }
         // An empty token removes the Authorization header, so later calls go out unauthenticated.
         _http.DefaultRequestHeaders.Authorization = string.IsNullOrEmpty(token)
@@ -87,6 +87,6 @@ public sealed class ApiClient
         if (!res.IsSuccessStatusCode) throw new ApiException((int)res.StatusCode, $"POST /api/ms -> HTTP {(int)res.StatusCode}");
     }
 
-    private readonly HttpClient _http = new();
+    private HttpClient _http = new();
     private string _baseUrl = "";
 }

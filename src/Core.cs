@@ -311,8 +311,9 @@ public sealed class FblFile
                 case '\n': w.Write("\\n"); break;
                 case '\r': w.Write("\\r"); break;
                 case '\t': w.Write("\\t"); break;
-                // Other control characters use Lua's decimal escape, so char 1 is written as \1.
-                default:   if (c < 32) w.Write($"\\{(int)c}"); else w.Write(c); break;
+                // Other control characters use Lua's three-digit decimal escape, so char 1 is
+                // written as \001 and a following digit stays a digit.
+                default:   if (c < 32) w.Write($"\\{(int)c:D3}"); else w.Write(c); break;
             }
         w.Write('"');
     }

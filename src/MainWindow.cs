@@ -344,9 +344,10 @@ public partial class MainWindow : Window, INotifyPropertyChanged
     private void WowRoot_LostFocus(object? s, RoutedEventArgs e)
     {
         if (_loading) return;
-        // ScanVersions writes the trimmed text into Settings.WowRoot. If the text is unchanged
-        // except for case, no rescan runs when focus leaves the box.
-        if ((WowRootBox.Text?.Trim() ?? "").Equals(A.Settings.WowRoot, StringComparison.OrdinalIgnoreCase)) return;
+        // ScanVersions writes the trimmed text into Settings.WowRoot. If the text is unchanged, no
+        // rescan runs when focus leaves the box; a change of case alone rescans, since it may name
+        // another folder.
+        if ((WowRootBox.Text?.Trim() ?? "").Equals(A.Settings.WowRoot, StringComparison.Ordinal)) return;
         ScanVersions();
     }
 

@@ -25,9 +25,10 @@ public static partial class Merger {
     public static string? CleanName(string? name) {
         if (string.IsNullOrWhiteSpace(name)) return null;
         name = name.Trim();
-        // Strips a trailing ":Realm", so "Name:Realm" becomes "Name".
-        name = ColonSuffix().Replace(name, "");
+        // Strips a trailing ":Realm:Realm", then a trailing ":Realm", so "Name:Realm" and
+        // "Name:Realm:Realm" both become "Name".
         name = ColonSuffix2().Replace(name, "");
+        name = ColonSuffix().Replace(name, "");
         int dash = name.LastIndexOf('-');
         // A dash only splits off a realm when the part before it has a space. "Some Name-Realm"
         // becomes "Some Name", while "Name-Realm" stays as it is.
@@ -123,9 +124,10 @@ public static partial class Merger {
             inc.Mod = Clamp(inc.Mod != 0 ? inc.Mod : inc.Added);
 
             long removed = localTombs.GetValueOrDefault(key);
-            // A removal newer than the incoming add drops both the local and the incoming entry.
-            // If the stamps are equal, the entry is kept and the tombstone stays.
-            if (removed > inc.Added) { local.Remove(key); continue; }
+            // A removal newer than the incoming add drops the incoming entry. A local entry still
+            // here was added after the removal and stays. If the stamps are equal, the entry is
+            // kept and the tombstone stays.
+            if (removed > inc.Added) continue;
             if (inc.Added > removed) localTombs.Remove(key);
 
             if (!local.TryGetValue(key, out var existing)) {
@@ -168,8 +170,8 @@ public static partial class Merger {
                 existing.Rating = inc.Rating is >= 1 and <= 5 ? inc.Rating : null;
                 existing.Mod = inc.Mod;
             }
-            // The earliest add time is kept so that older tombstones keep losing to this entry.
-            existing.Added = Math.Min(existing.Added, inc.Added);
+            // The latest add time is kept so that a re-add keeps beating the older tombstone.
+            existing.Added = Math.Max(existing.Added, inc.Added);
             existing.By ??= inc.By;
             MergeVotesInto(existing.Votes ??= new Dictionary<string, FblVote>(), inc.Votes);
             MergeNotesInto(existing.Notes ??= new Dictionary<string, FblNote>(), inc.Notes);

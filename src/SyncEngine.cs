@@ -22,6 +22,8 @@ public sealed class SyncEngine
     readonly ConcurrentDictionary<string, FileSystemWatcher> _watchers = new();
     readonly ConcurrentDictionary<string, (string Label, string VersionPath)> _watchMeta = new();
     readonly ConcurrentDictionary<string, byte[]> _ownWrite = new();
+    readonly ConcurrentDictionary<string, int> _eventSeq = new();
+    readonly object _syncLock = new();
 
     CancellationTokenSource? _cts;
     Task? _loop;
@@ -90,7 +92,7 @@ public sealed class SyncEngine
 
             // Both the interval timer and a RequestSync kick end the wait; cancellation during the
             // wait breaks out instead of running a sync.
-            try { await Task.WhenAny(Task.Delay(wait, ct), _kick.WaitAsync(ct)); }
+            try { await _kick.WaitAsync(wait, ct); }
             catch (OperationCanceledException) { break; }
             if (ct.IsCancellationRequested) break;
 
@@ -132,10 +134,9 @@ public sealed class SyncEngine
 
     public async Task RunSync(CancellationToken ct = default)
     {
-        // A second caller during a running sync returns at once; the guard is a plain flag, not a
-        // lock.
-        if (IsSyncing) return;
-        IsSyncing = true;
+        // A second caller during a running sync returns at once; the flag is checked and set
+        // under a lock.
+        lock (_syncLock) { if (IsSyncing) return; IsSyncing = true; }
         Notify();
 
         var targets = new List<TargetStatus>();
@@ -342,11 +343,13 @@ public sealed class SyncEngine
     /// <summary>The game saved a client file: re-apply the last merged state to it and schedule a sync.</summary>
     void OnClientFileEvent(string path)
     {
+        int seq = _eventSeq.AddOrUpdate(path, 1, (_, n) => n + 1);
         Task.Run(async () =>
         {
             // The delay lets the writer finish and lets several events from one save settle before
-            // the file is read.
+            // the file is read; only the last event of a burst goes on.
             await Task.Delay(800);
+            if (_eventSeq[path] != seq) return;
 
             if (_ownWrite.TryGetValue(path, out var own))
             {

@@ -225,7 +225,7 @@ public static class WowLocator
 
         // Prefers the first account, alphabetically, that already holds a data file. Otherwise it
         // falls back to the first account.
-        return accounts.FirstOrDefault(a => ResolveSvFile(version, a) != null || ResolveMsFile(version, a) != null)
+        return accounts.FirstOrDefault(a => ResolveSvFile(version, a) != null || ResolveMsFile(version, a) is { } ms && File.Exists(ms))
                ?? accounts[0];
     }
 
@@ -271,7 +271,7 @@ public static class WowLocator
     {
         string prefix = Path.GetFullPath(installDir).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
         string? winePrefix = WineWindowsPrefix(prefix);
-        string zPrefix = "z:\\" + prefix.TrimEnd(Path.DirectorySeparatorChar).Replace(Path.DirectorySeparatorChar, '\\') + "\\";
+        string zPrefix = "z:" + prefix.TrimEnd(Path.DirectorySeparatorChar).Replace(Path.DirectorySeparatorChar, '\\') + "\\";
 
         foreach (string procDir in Directory.GetDirectories("/proc"))
         {

@@ -9,7 +9,7 @@ public class MergerTests
     static Merger.State Local(FblEntry entry) { var s = new Merger.State(); Merger.Merge(s, List(entry)); return s; }
 
     [Fact]
-    public void Tombstone_NewerThanAddRemoves_EqualStampKeeps()
+    public void Tombstone_NewerThanAddRemoves_EqualStampKeeps_ReAddSurvivesStaleCopies()
     {
         var older = Local(new FblEntry { Name = "Bob", Added = 100 });
         Merger.Merge(older, new FblExport { Tombstones = { new FblTombstone { Name = "bob", Removed = 150 } } });
@@ -18,6 +18,19 @@ public class MergerTests
         var equal = Local(new FblEntry { Name = "Bob", Added = 150 });
         Merger.Merge(equal, new FblExport { Tombstones = { new FblTombstone { Name = "bob", Removed = 150 } } });
         Assert.Single(equal.Entries);
+
+        // Re-added at 300 after a removal at 200: a stale copy from 100, sent with the tombstone
+        // or before it, leaves the entry in place.
+        var staleWithTomb = Local(new FblEntry { Name = "Bob", Added = 300 });
+        var remote = List(new FblEntry { Name = "Bob", Added = 100 });
+        remote.Tombstones.Add(new FblTombstone { Name = "bob", Removed = 200 });
+        Merger.Merge(staleWithTomb, remote);
+        Assert.Single(staleWithTomb.Entries);
+
+        var staleFirst = Local(new FblEntry { Name = "Bob", Added = 300 });
+        Merger.Merge(staleFirst, List(new FblEntry { Name = "Bob", Added = 100 }));
+        Merger.Merge(staleFirst, new FblExport { Tombstones = { new FblTombstone { Name = "bob", Removed = 200 } } });
+        Assert.Single(staleFirst.Entries);
     }
 
     [Fact]
@@ -59,6 +72,7 @@ public class MergerTests
     [InlineData("Some Name-Realm", "Some Name")]
     [InlineData("Name-Realm", "Name-Realm")]
     [InlineData("Name:Realm", "Name")]
+    [InlineData("Name:Realm:Realm", "Name")]
     [InlineData("  Some   Guild ", "Some Guild")]
     [InlineData("   ", null)]
     public void CleanName_NameForms(string raw, string? clean) => Assert.Equal(clean, Merger.CleanName(raw));

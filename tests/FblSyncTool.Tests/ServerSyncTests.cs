@@ -62,6 +62,13 @@ public class ServerSyncTests
         File.WriteAllText(sv, FblLua("Fromfile", "Newingame"));
         for (int i = 0; i < 50 && !File.ReadAllText(sv).Contains("Fromserver"); i++) await Task.Delay(100);
         Assert.Equal("Fromfile,Fromserver,Newingame", Names(FblFile.Load(sv).ToExport()));
+
+        // The user points the settings at another server; the next sync goes there.
+        await using var second = await StubServer.StartAsync();
+        var (api2, token2) = await second.SignUpAsync("ann");
+        (settings.ServerUrl, settings.Token) = (second.Url, token2);
+        await engine.RunSync();
+        Assert.Equal("Fromfile,Fromserver,Newingame", Names(await api2.GetBlacklistAsync()));
     }
 
     [Fact]

@@ -50,5 +50,9 @@ public class WowLocatorTests
 
         var found = TestEnv.Write(Path.Combine(sv, "My-Social.lua"), "MyGuildDB = {}\n");
         Assert.Equal(found, WowLocator.ResolveMsFile(version, "ACC"));
+
+        // With the addon installed, the account holding the data file is the best one.
+        Directory.CreateDirectory(Path.Combine(root, "WTF", "Account", "AAA", "SavedVariables"));
+        Assert.Equal("ACC", WowLocator.BestAccount(version));
     }
 }
