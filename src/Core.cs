@@ -77,9 +77,9 @@ public sealed class FblFile
                 break;
             case Kind.MySocial:
                 // FBLDB becomes the primary root when present; otherwise the first blacklist table.
-                var isServer = f.Globals.Any(g => g.Key == "FBLDB" && g.Value is Dictionary<object, object?>);
-                var serverTable = GetOrCreateTable(f, "FBLDB");
-                f.DataRoots.Add(serverTable);
+                var hasFblDb = f.Globals.Any(g => g.Key == "FBLDB" && g.Value is Dictionary<object, object?>);
+                var fblTable = GetOrCreateTable(f, "FBLDB");
+                f.DataRoots.Add(fblTable);
                 var gnames = f.Globals.Where(g => g.Key is "MySocialDB" or "MyGuildDB").Select(g => g.Key).ToList();
                 // With neither global present, a MySocialDB table with an empty blacklist is
                 // created, so DataRoots[1] always exists.
@@ -93,8 +93,8 @@ public sealed class FblFile
                 }
                 // Index 0 is always the FBLDB table added above, so index 1 is the first
                 // MySocialDB/MyGuildDB blacklist.
-                f.Root = isServer ? serverTable : f.DataRoots[1];
-                f.SourceName = isServer ? "FBLDB (My-Social)" : gnames[0] + ".blacklist";
+                f.Root = hasFblDb ? fblTable : f.DataRoots[1];
+                f.SourceName = hasFblDb ? "FBLDB (My-Social)" : gnames[0] + ".blacklist";
                 break;
         }
         return f;

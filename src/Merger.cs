@@ -27,7 +27,7 @@ public static partial class Merger {
         name = name.Trim();
         // Strips a trailing ":Realm:Realm", then a trailing ":Realm", so "Name:Realm" and
         // "Name:Realm:Realm" both become "Name".
-        name = ColonSuffix2().Replace(name, "");
+        name = DoubleColonSuffix().Replace(name, "");
         name = ColonSuffix().Replace(name, "");
         int dash = name.LastIndexOf('-');
         // A dash only splits off a realm when the part before it has a space. "Some Name-Realm"
@@ -40,9 +40,9 @@ public static partial class Merger {
         return name.Length > 0 ? name : null;
     }
 
-    [System.Text.RegularExpressions.GeneratedRegex(@":[^:]+$")] private static partial Regex ColonSuffix();
-    [System.Text.RegularExpressions.GeneratedRegex(@":[^:]+:[^:]+$")] private static partial Regex ColonSuffix2();
-    [System.Text.RegularExpressions.GeneratedRegex(@"\s+")] private static partial Regex Whitespace();
+    [GeneratedRegex(@":[^:]+$")] private static partial Regex ColonSuffix();
+    [GeneratedRegex(@":[^:]+:[^:]+$")] private static partial Regex DoubleColonSuffix();
+    [GeneratedRegex(@"\s+")] private static partial Regex Whitespace();
 
     public static string? KeyOf(string kind, string name) {
         string? n = CleanName(name);

@@ -94,7 +94,7 @@ public static class WowLocator
         foreach (string candidate in SvCandidates)
         {
             string path = Path.Combine(svDir, candidate);
-            if (File.Exists(path) && ContainsFbdb(path) && seen.Add(path))
+            if (File.Exists(path) && ContainsFblDb(path) && seen.Add(path))
                 result.Add(path);
         }
 
@@ -106,14 +106,14 @@ public static class WowLocator
             // test is not checked again.
             if (SvCandidates.Any(c => path.EndsWith(c, StringComparison.OrdinalIgnoreCase)))
                 continue;
-            if (ContainsFbdb(path) && seen.Add(path))
+            if (ContainsFblDb(path) && seen.Add(path))
                 result.Add(path);
         }
 
         return result;
     }
 
-    private static bool ContainsFbdb(string path)
+    private static bool ContainsFblDb(string path)
     {
         try
         {
