@@ -14,7 +14,7 @@ public class App : Application
     public SyncEngine? Engine { get; private set; }
     public ObservableCollection<string> LogLines { get; } = new();
 
-    private static string ShowSignalPath => Path.Combine(AppSettings.DirPath, "show.request");
+    internal static string ShowSignalPath => Path.Combine(AppSettings.DirPath, "show.request");
     private FileSystemWatcher? _showWatcher;
     private IClassicDesktopStyleApplicationLifetime? _desktop;
     private MainWindow? _win;

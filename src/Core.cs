@@ -371,7 +371,7 @@ public sealed class TargetVm : System.ComponentModel.INotifyPropertyChanged
                 return "";
             var info = new WowVersionInfo(DirName, VersionPath, Label);
             return WowLocator.ResolveSvFile(info, Account)
-                ?? Path.Combine(VersionPath, "WTF", "Account", Account, "SavedVariables", "ForeverBlackListed.lua");
+                ?? Path.Combine(VersionPath, "WTF", "Account", Account, "SavedVariables", WowLocator.SvFileName);
         }
     }
     public bool Enabled { get => _enabled; set { _enabled = value; OnChanged(nameof(Enabled)); Changed?.Invoke(); } }

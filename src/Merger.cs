@@ -113,11 +113,10 @@ public static partial class Merger {
             if (local.TryGetValue(key, out var le) && rm > le.Added) local.Remove(key);
         }
 
-        foreach (var remoteOrig in remote.Entries) {
-            string? key = KeyOf(remoteOrig.Kind, remoteOrig.Name);
-            string? clean = CleanName(remoteOrig.Name);
+        foreach (var inc in remote.Entries) {
+            string? key = KeyOf(inc.Kind, inc.Name);
+            string? clean = CleanName(inc.Name);
             if (key == null || clean == null) continue;
-            var inc = remoteOrig;
             inc.Added = Clamp(inc.Added);
             // Entries without an edit stamp count as edited when added, so they can still be
             // compared below.

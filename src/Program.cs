@@ -14,7 +14,7 @@ public static class Program
         try { instanceLock = new FileStream(Path.Combine(AppSettings.DirPath, "instance.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None); }
         catch (IOException)
         {
-            File.WriteAllText(Path.Combine(AppSettings.DirPath, "show.request"), DateTime.Now.ToString("O"));
+            File.WriteAllText(App.ShowSignalPath, DateTime.Now.ToString("O"));
             return;
         }
         using (instanceLock)
