@@ -104,15 +104,15 @@ public class App : Application
         _win.Show();
         // Show alone does not undo a minimize. Normal plus Activate restores the window and brings
         // it to the front.
-        _win.WindowState = Avalonia.Controls.WindowState.Normal;
+        _win.WindowState = WindowState.Normal;
         _win.Activate();
     }
 
     public void UpdateTrayMenu()
     {
         var tray = TrayIcon.GetIcons(this)?.FirstOrDefault();
-        var menuItems = tray?.Menu?.Items.OfType<Avalonia.Controls.NativeMenuItem>()
-            .Where(i => i is not Avalonia.Controls.NativeMenuItemSeparator).ToList();
+        var menuItems = tray?.Menu?.Items.OfType<NativeMenuItem>()
+            .Where(i => i is not NativeMenuItemSeparator).ToList();
         // Items are matched by position, with separators skipped. The first three must be open,
         // sync and exit, and with fewer nothing is relabelled.
         if (menuItems == null || menuItems.Count < 3) return;

@@ -355,7 +355,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
     {
         // On platforms without a folder picker, the button does nothing.
         if (!StorageProvider.CanPickFolder) return;
-        var result = await StorageProvider.OpenFolderPickerAsync(new Avalonia.Platform.Storage.FolderPickerOpenOptions
+        var result = await StorageProvider.OpenFolderPickerAsync(new FolderPickerOpenOptions
         {
             Title = PlatformText("dlg_browse"),
             AllowMultiple = false,
